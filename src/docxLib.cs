@@ -237,6 +237,7 @@ namespace FendeNia
                     // Create section properties that determine page formatting (letter, portrait or landscape)
                     SectionProperties sectionProperties1 = GenerateSectionProperties(landscape);
 
+                    docBody.Append(mainParagraph);
                     docBody.Append(sectionProperties1);
 
                     mainDoc.Append(docBody);
