@@ -31,10 +31,10 @@ public class docxLibTests : IDisposable
         Assert.Equal(new[] { "Time", ": " + date }, Texts(time));
     }
 
-    static byte[] ChunkBytes(MainDocumentPart main, AltChunk altChunk)
+    static byte[] PartBytes(MainDocumentPart main, string id)
     {
         using (var ms = new MemoryStream())
-        using (var s = main.GetPartById(altChunk.Id).GetStream())
+        using (var s = main.GetPartById(id).GetStream())
         {
             s.CopyTo(ms);
             return ms.ToArray();
@@ -64,7 +64,7 @@ public class docxLibTests : IDisposable
             Assert.Same(paragraphs[2], altChunk.PreviousSibling());
             var part = main.GetPartById(altChunk.Id);
             Assert.Equal("text/html", part.ContentType);
-            Assert.Equal(Html, ChunkBytes(main, altChunk));
+            Assert.Equal(Html, PartBytes(main, altChunk.Id));
         }
     }
 
@@ -82,7 +82,7 @@ public class docxLibTests : IDisposable
             var before = Assert.IsType<Paragraph>(altChunk.PreviousSibling());
             Assert.Empty(before.Descendants<BookmarkStart>());
             Assert.Equal("application/rtf", main.GetPartById(altChunk.Id).ContentType);
-            Assert.Equal(Rtf, ChunkBytes(main, altChunk));
+            Assert.Equal(Rtf, PartBytes(main, altChunk.Id));
         }
     }
 
@@ -98,8 +98,8 @@ public class docxLibTests : IDisposable
             var main = d.MainDocumentPart;
             var chunks = main.Document.Body.Elements<AltChunk>().ToArray();
             Assert.Equal(2, chunks.Length);
-            Assert.Equal(Html, ChunkBytes(main, chunks[0]));
-            Assert.Equal(second, ChunkBytes(main, chunks[1]));
+            Assert.Equal(Html, PartBytes(main, chunks[0].Id));
+            Assert.Equal(second, PartBytes(main, chunks[1].Id));
             var between = chunks[0].ElementsAfter().TakeWhile(e => e != chunks[1]).ToArray();
             Assert.Equal(2, between.Length);
             AssertHeader(between[0], between[1], "bmi2.mcf", "second");
@@ -124,14 +124,9 @@ public class docxLibTests : IDisposable
             Assert.Equal(952500L, extent.Cx.Value);
             Assert.Equal(476250L, extent.Cy.Value);
             string embed = last.Descendants<DocumentFormat.OpenXml.Drawing.Blip>().Single().Embed;
-            using (var ms = new MemoryStream())
-            using (var s = main.GetPartById(embed).GetStream())
-            {
-                s.CopyTo(ms);
-                Assert.Equal(Png, ms.ToArray());
-            }
+            Assert.Equal(Png, PartBytes(main, embed));
             var title = Assert.IsType<AltChunk>(last.PreviousSibling());
-            Assert.Equal("<p>chart</p>", Encoding.UTF8.GetString(ChunkBytes(main, title)));
+            Assert.Equal("<p>chart</p>", Encoding.UTF8.GetString(PartBytes(main, title.Id)));
             AssertHeader(title.PreviousSibling().PreviousSibling(), title.PreviousSibling(), "chart.png", "now");
         }
         Assert.False(docxLib.docxInsertPicture(doc, Path.Combine(dir, "missing.png"), new byte[0], 10, 10, "x", ""));
