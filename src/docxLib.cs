@@ -185,9 +185,9 @@ namespace FendeNia
             DocGrid docGrid1 = new DocGrid() { LinePitch = 360 };
 
             sectionProperties1.Append(pageSize1);
+            sectionProperties1.Append(pageMargin1);
             sectionProperties1.Append(columns1);
             sectionProperties1.Append(docGrid1);
-            sectionProperties1.Append(pageMargin1);
             return sectionProperties1;
         }
 
@@ -320,7 +320,8 @@ namespace FendeNia
         {
             try
             {
-                using (WordprocessingDocument wordDoc = WordprocessingDocument.Open(DOCXfileName, true))
+                // Only the explicit Save below writes, so a failed append leaves the file as it was.
+                using (WordprocessingDocument wordDoc = WordprocessingDocument.Open(DOCXfileName, true, new OpenSettings() { AutoSave = false }))
                 {
                     MainDocumentPart mainDocPart = wordDoc.MainDocumentPart;
 
@@ -331,7 +332,8 @@ namespace FendeNia
                         docxLib.AddSeparatorToBody(wordDoc.MainDocumentPart.Document.Body, medcalcfilename, datestring);
                     }
                     // Convert the HTML body text to an alternative format part (chunk) and add to the body
-                    docxAppendHTMLtoBody(mainDocPart, HTMLBodyText);
+                    if (!docxAppendHTMLtoBody(mainDocPart, HTMLBodyText))
+                        return false;
 
                     mainDocPart.Document.Save();
                 }

@@ -143,6 +143,8 @@ public class docxLibTests : IDisposable
             var body = d.MainDocumentPart.Document.Body;
             var last = Assert.IsType<SectionProperties>(body.LastChild);
             Assert.Equal(PageOrientationValues.Landscape, last.GetFirstChild<PageSize>().Orient.Value);
+            // Schema order: the page margins follow the page size, ahead of the columns and grid.
+            Assert.IsType<PageMargin>(last.GetFirstChild<PageSize>().NextSibling());
             var breakParagraph = Assert.IsType<Paragraph>(last.PreviousSibling());
             var type = breakParagraph.ParagraphProperties.GetFirstChild<SectionProperties>().GetFirstChild<SectionType>();
             Assert.Equal(SectionMarkValues.NextPage, type.Val.Value);
