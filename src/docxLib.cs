@@ -621,21 +621,21 @@ namespace FendeNia
                             // without margins still keeps its new size and orientation.
                             if (vPageMargin == null)
                                 continue;    // ignore if this section doesn't have any page margins
-                            int v1 = vPageMargin.Top;  // set four temps
-                            int v2 = vPageMargin.Bottom;
-                            uint v3 = vPageMargin.Left;
-                            uint v4 = vPageMargin.Right;
+                            int top = vPageMargin.Top;  // set four temps
+                            int bottom = vPageMargin.Bottom;
+                            uint left = vPageMargin.Left;
+                            uint right = vPageMargin.Right;
                             // Rotates the margins a quarter turn. The new top and bottom come from
                             // the old left and right, and the new left and right from the old
                             // bottom and top. With top 1440, bottom 720, left 1800 and right 1080,
                             // the result is top 1800, bottom 1080, left 720, right 1440. The
                             // gutter is not touched.
-                            vPageMargin.Top = (int)v3;        // this leaves the gutter unchanged
-                            vPageMargin.Bottom = (int)v4;
+                            vPageMargin.Top = (int)left;        // this leaves the gutter unchanged
+                            vPageMargin.Bottom = (int)right;
                             // Top and bottom are signed while left and right are unsigned, so a
                             // negative top or bottom becomes 0 when it moves to a side.
-                            vPageMargin.Left = (UInt32)(Math.Max(0, v2));
-                            vPageMargin.Right = (UInt32)(Math.Max(0, v1));
+                            vPageMargin.Left = (UInt32)(Math.Max(0, bottom));
+                            vPageMargin.Right = (UInt32)(Math.Max(0, top));
                         }
 
                     }
